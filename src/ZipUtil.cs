@@ -46,7 +46,7 @@ namespace dorveren
                             {
                                 output.Write(buffer, 0, len);
                                 written += len;
-                                onProgress?.Invoke(written);
+                                onProgress(written);
                             }
                         }
                     }
@@ -57,7 +57,7 @@ namespace dorveren
             {
                 LogMgr.Error("Unpack " + file + " " + ex.Message);
             }
-            onFinish?.Invoke(success);
+            onFinish(success);
         }
     }
 }
