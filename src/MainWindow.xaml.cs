@@ -371,7 +371,7 @@ namespace dorveren
 
         private void SetBG()
         {
-
+            bg.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Resources/bg.png"));
         }
 
         public void StartLaunch()
