@@ -522,6 +522,8 @@ namespace dorveren
             if (success)
             {
                 ChangeExeName();
+                MoveFile();
+                setRegistry();
 
                 string desktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 
