@@ -427,6 +427,11 @@ namespace dorveren
                 response?.Close();
                 httpReq.Abort();
                 File.Delete(save_url);
+                if (lStartPos == 0)
+                {
+                    System.Windows.MessageBox.Show("文件下载超时，请重新下载!");
+                    System.Environment.Exit(0);
+                }
                 DownloadHttpFile(http_url, save_url, OnFileDown);
                 return;
             }
