@@ -170,7 +170,7 @@ namespace dorveren
                 {
                     for (int i = 0; i < allDrives.Length; i++)
                     {
-                        if (allDrives[i].ToString()!="C:\\"&& allDrives[i].ToString() != "B:\\"&& allDrives[i].ToString() != "A:\\")
+                        if (allDrives[i].DriveType == DriveType.Fixed && allDrives[i].ToString()!="C:\\"&& allDrives[i].ToString() != "B:\\"&& allDrives[i].ToString() != "A:\\")
                         {
                             FilePath = allDrives[i].ToString();
                             break;
