@@ -602,7 +602,7 @@ namespace dorveren
         {
             weiduanexe = FilePath + gameFilePath + gamePlatformPath + exeDir + "天界.exe";
 
-            File.Copy(Process.GetCurrentProcess().MainModule.FileName, weiduanexe);
+            File.Copy(Process.GetCurrentProcess().MainModule.FileName, weiduanexe, true);
         }
 
         private void StartGame()
