@@ -344,7 +344,7 @@ namespace dorveren
                 }
             }
 
-            return login_url;
+            return urlSb.ToString();
         }
 
 
