@@ -474,7 +474,7 @@ namespace dorveren
                 catch (Exception ex)
                 {
                     LogMgr.Error("netStream Exception " + ex.Message);
-                    netStream.Close();
+                    netStream?.Close();
                     fileStream.Close();
                     response.Close();       
 
