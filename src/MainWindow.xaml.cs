@@ -408,7 +408,7 @@ namespace dorveren
                 response.Close(); //需要重新生成
                 httpReq.Abort();
                 httpReq = (HttpWebRequest)WebRequest.Create(http_url); //需要重新生成
-                httpReq.AddRange((int)lStartPos);
+                httpReq.AddRange(lStartPos);
                 fileStream.Seek(lStartPos, SeekOrigin.Current);
             }
             else
