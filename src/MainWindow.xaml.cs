@@ -494,7 +494,7 @@ namespace dorveren
 
         public void MoveFile()
         {
-          if ( File.Exists(exepath)&& !File.Exists(FilePath + gameFilePath + gamePlatformPath + exeDir + exedata))
+          if ( File.Exists(exepath)&& !File.Exists(FilePath + gameFilePath + gamePlatformPath + exeDir + exedata.Replace(" ", "")))
             {
                 if((FilePath + gameFilePath + gamePlatformPath + exeDir + exedata)!= exepath)
                 {
