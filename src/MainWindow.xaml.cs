@@ -104,7 +104,7 @@ namespace dorveren
             WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             WindowUtil.GetDpiByWin32();
             barIcon.Visibility = Visibility.Visible;
-            getwind();
+            getWinId();
             InitParam(args);     
         }
 
@@ -213,7 +213,7 @@ namespace dorveren
             }
         }
 
-        public string getwind()
+        public string getWinId()
         {
             string winid = "";
             string command = Environment.CommandLine;
@@ -275,7 +275,7 @@ namespace dorveren
                 _b.Append("--LoginType=1 --LoginData=");
                 _b.Append(param);
 
-                string winid = " --winid=" + getwind();
+                string winid = " --winid=" + getWinId();
                 _b.Append(" " + winid);
 
                 RealStartGame(_b.ToString());
