@@ -515,7 +515,7 @@ namespace dorveren
             Dispatcher.Invoke(new Action<double>((obj) => { SetProgressBar(obj); }), value);
         }
 
-        private void StarttProgressBar(double value)
+        private void StartSetProgressBar(double value)
         {
             Dispatcher.Invoke(new Action<double>((obj) => { SetProgressBar(obj); }), value);
         }
@@ -559,7 +559,7 @@ namespace dorveren
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
             value += 0.004;
-            StarttProgressBar(value);
+            StartSetProgressBar(value);
             if (value >= 0.9)
             {
                 timer.Enabled = false;
