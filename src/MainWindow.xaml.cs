@@ -316,7 +316,6 @@ namespace dorveren
 
         private string InitChannelArgs()
         {
-            StringBuilder _b = new StringBuilder();
             string[] args = Environment.GetCommandLineArgs();
 
             StringBuilder urlSb = new StringBuilder(login_url);
@@ -357,9 +356,7 @@ namespace dorveren
                     System.Windows.MessageBox.Show("正在安装,请稍后登录");
                     return;
                 }
-                 StringBuilder _b = new StringBuilder();
-                 _b.Append(e.Url.ToString());
-                 RealStartGame(_b.ToString());
+                 RealStartGame(e.Url.ToString());
 
             }
         }
