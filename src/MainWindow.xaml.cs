@@ -284,19 +284,19 @@ namespace dorveren
 
         }
 
-        public static string MidStrEx(string sourse, string startstr, string endstr)
+        public static string MidStrEx(string source, string startstr, string endstr)
         {
             string result = string.Empty;
 
             try
             {
                 int startindex, endindex;
-                startindex = sourse.IndexOf(startstr);
+                startindex = source.IndexOf(startstr);
                 if (startindex == -1)
                 {
                     return result;
                 }
-                string tmpstr = sourse.Substring(startindex + startstr.Length);
+                string tmpstr = source.Substring(startindex + startstr.Length);
                 endindex = tmpstr.IndexOf(endstr);
                 if (endindex == -1)
                 {
@@ -531,12 +531,12 @@ namespace dorveren
 
                 if (File.Exists(System.IO.Path.Combine(desktopPath, shortcutName))==false)
                 {
-                      Process starInfoProces = new Process();
-                     ProcessStartInfo starInfo = new ProcessStartInfo(uninstgameExe, "type=Set name=天界 exe="+ weiduanexe+" "+exedata.Replace(" ", "")); //.//这也就是需要调用程序。
+                      Process helperProcess = new Process();
+                     ProcessStartInfo startInfo = new ProcessStartInfo(uninstgameExe, "type=Set name=天界 exe="+ weiduanexe+" "+exedata.Replace(" ", "")); //.//这也就是需要调用程序。
                    
-                    starInfoProces.StartInfo = starInfo;
+                    helperProcess.StartInfo = startInfo;
 
-                    starInfoProces.Start();
+                    helperProcess.Start();
 
                 }
 
@@ -654,12 +654,12 @@ namespace dorveren
         {
             if (File.Exists(gameExe))
             {
-                ProcessStartInfo starInfo = new ProcessStartInfo(gameExe, param); //.//这也就是需要调用程序。
-                Process en_p = new Process();
-                en_p.StartInfo = starInfo;
+                ProcessStartInfo startInfo = new ProcessStartInfo(gameExe, param); //.//这也就是需要调用程序。
+                Process gameProcess = new Process();
+                gameProcess.StartInfo = startInfo;
                 try
                 {
-                    if (en_p.Start())
+                    if (gameProcess.Start())
                     {
                         wb.Dispose();
 
