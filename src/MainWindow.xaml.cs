@@ -61,7 +61,7 @@ namespace dorveren
         private bool isDown = false;
         private string gameExe;
         private string exepath;
-        private string exedata;
+        private string exeFileName;
         private string uninstgameExe;
         private const string gameFilePath = @"Games";
         private string weiduanexe;
@@ -144,7 +144,7 @@ namespace dorveren
                  subKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\ddzf", true);
             }
 
-            subKey.SetValue("DisplayIcon", FilePath+gameFilePath+gamePlatformPath+exeDir+exedata.Replace(" ", ""));
+            subKey.SetValue("DisplayIcon", FilePath+gameFilePath+gamePlatformPath+exeDir+exeFileName.Replace(" ", ""));
             subKey.SetValue("UninstallString", uninstgameExe);
             subKey.SetValue("DisplayVersion",1.3);
             subKey.SetValue("DisplayName",shortcut);
@@ -324,8 +324,8 @@ namespace dorveren
             {
                 exepath = args[0];
                 string[] exesplit = exepath.Split('\\');
-                exedata = exesplit[exesplit.Length - 1];
-                string exenumstr = MidStrEx(exedata, "_", ".");
+                exeFileName = exesplit[exesplit.Length - 1];
+                string exenumstr = MidStrEx(exeFileName, "_", ".");
                 urlSb.Append("?");
                 urlSb.Append("fileparam=" + exenumstr);
                 int argsLen = args.Length;
@@ -491,12 +491,12 @@ namespace dorveren
 
         public void MoveFile()
         {
-          if ( File.Exists(exepath)&& !File.Exists(FilePath + gameFilePath + gamePlatformPath + exeDir + exedata.Replace(" ", "")))
+          if ( File.Exists(exepath)&& !File.Exists(FilePath + gameFilePath + gamePlatformPath + exeDir + exeFileName.Replace(" ", "")))
             {
-                if((FilePath + gameFilePath + gamePlatformPath + exeDir + exedata)!= exepath)
+                if((FilePath + gameFilePath + gamePlatformPath + exeDir + exeFileName)!= exepath)
                 {
-                    System.Windows.MessageBox.Show(gameFilePath + gamePlatformPath + exeDir +exedata.Replace(" ", ""));
-                    File.Move(exepath, FilePath + gameFilePath + gamePlatformPath + exeDir + exedata.Replace(" ", ""));
+                    System.Windows.MessageBox.Show(gameFilePath + gamePlatformPath + exeDir +exeFileName.Replace(" ", ""));
+                    File.Move(exepath, FilePath + gameFilePath + gamePlatformPath + exeDir + exeFileName.Replace(" ", ""));
                 }             
             }
           
@@ -532,7 +532,7 @@ namespace dorveren
                 if (File.Exists(System.IO.Path.Combine(desktopPath, shortcutName))==false)
                 {
                       Process helperProcess = new Process();
-                     ProcessStartInfo startInfo = new ProcessStartInfo(uninstgameExe, "type=Set name=天界 exe="+ weiduanexe+" "+exedata.Replace(" ", "")); //.//这也就是需要调用程序。
+                     ProcessStartInfo startInfo = new ProcessStartInfo(uninstgameExe, "type=Set name=天界 exe="+ weiduanexe+" "+exeFileName.Replace(" ", "")); //.//这也就是需要调用程序。
                    
                     helperProcess.StartInfo = startInfo;
 
