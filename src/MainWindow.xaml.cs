@@ -45,7 +45,7 @@ namespace dorveren
         public delegate void ProgressBarSetter(double value);
         private Thickness barIconMargin = new Thickness(10, 0, 0, 33);
         private Thickness currentMargin = new Thickness(10, 0, 0, 33);
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer updateTimer;
         private double lastValue;
         private double currentValue;
         private const string zipName = "tj.zip";
@@ -699,15 +699,15 @@ namespace dorveren
 
         private void StartUpdate()
         {
-            aTimer = new System.Timers.Timer(500);
-            aTimer.Elapsed += Update;
-            aTimer.AutoReset = true;
-            aTimer.Enabled = true;
+            updateTimer = new System.Timers.Timer(500);
+            updateTimer.Elapsed += Update;
+            updateTimer.AutoReset = true;
+            updateTimer.Enabled = true;
         }
 
         private void StopUpdate()
         {
-            aTimer.Enabled = false;
+            updateTimer.Enabled = false;
             speedText.Dispatcher.Invoke(new Action(() =>
                 {
                     speedText.Content = "正在安装...";
